@@ -13,6 +13,9 @@ namespace PhotoPanorama
 	{
 		private const int PICTURE_BOX_OFFSET_X = 32;
 		private const int PICTURE_BOX_OFFSET_Y = 32;
+		// One press of a +/- button multiplies or divides the magnification by this factor, so a
+		// cell never reaches zero.
+		private const double MAGNIFICATION_STEP = 1.1;
 		private System.Windows.Forms.MainMenu mainMenu;
 		private System.Windows.Forms.MenuItem menuFile;
 		private System.Windows.Forms.Panel toolbarPanel;
@@ -118,6 +121,8 @@ namespace PhotoPanorama
 			versionDialog.okButton.Visible = false;
 			versionDialog.Invalidate();
 			versionDialog.Update();
+			// Under Mono a window is mapped and painted only when its messages are processed.
+			Application.DoEvents();
 
 			for ( int i=0; i<horizonalMgnUpButton.Length; i++ ) {
 				Button button = new Button();
@@ -233,6 +238,15 @@ namespace PhotoPanorama
 					components.Dispose();
 			}
 			base.Dispose( disposing );
+		}
+
+		/// <summary>
+		/// アプリケーションのメイン エントリ ポイントです。
+		/// </summary>
+		[STAThread]
+		static void Main()
+		{
+			Application.Run(new MainForm());
 		}
 
 		#region Windows フォーム デザイナで生成されたコード
@@ -728,8 +742,8 @@ namespace PhotoPanorama
 				fullSizeOriginalBitmap = new Bitmap( openFileDialog.FileName );
 				SetOffscreenBitmap();
 				fShowSize = (int)sizeUpDown.Value;
-				DrawControl();
 				UnlockControls();
+				DrawControl();
 			}
 		}
 
@@ -784,6 +798,34 @@ namespace PhotoPanorama
 			}
 		}
 
+		// 列の拡大
+		private void horizonalMagnUpButton_Click(object sender, System.EventArgs e)
+		{
+			horizonalMagnification[(int)((Button)sender).Tag] *= MAGNIFICATION_STEP;
+			this.DrawControl();
+		}
+
+		// 列の縮小
+		private void horizonalMagnDownButton_Click(object sender, System.EventArgs e)
+		{
+			horizonalMagnification[(int)((Button)sender).Tag] /= MAGNIFICATION_STEP;
+			this.DrawControl();
+		}
+
+		// 行の拡大
+		private void verticalMagnUpButton_Click(object sender, System.EventArgs e)
+		{
+			verticalMagnification[(int)((Button)sender).Tag] *= MAGNIFICATION_STEP;
+			this.DrawControl();
+		}
+
+		// 行の縮小
+		private void verticalMagnDownButton_Click(object sender, System.EventArgs e)
+		{
+			verticalMagnification[(int)((Button)sender).Tag] /= MAGNIFICATION_STEP;
+			this.DrawControl();
+		}
+
 		private void trimImage_Click(object sender, System.EventArgs e)
 		{
 			TrimingDialog dialog = new TrimingDialog();
@@ -808,10 +850,11 @@ namespace PhotoPanorama
 		{
 			double totalVMgn = 0;
 			double totalHMgn = 0;
-			// AutoScrollPosition is zero or negative when the panel is scrolled. Adding it moves
-			// the controls along with the scrolled picture box.
-			double bodyPanelOffsetX = bodyPanel.AutoScrollPosition.X;
-			double bodyPanelOffsetY = bodyPanel.AutoScrollPosition.Y;
+			// The picture box moves with the scrolled panel (AutoScrollPosition is zero or negative
+			// when it is scrolled) and with the form's font scaling. Taking the offset from it keeps
+			// the controls along its edges.
+			double bodyPanelOffsetX = pictureBox.Left - PICTURE_BOX_OFFSET_X;
+			double bodyPanelOffsetY = pictureBox.Top - PICTURE_BOX_OFFSET_Y;
 			bodyPanel.SuspendLayout();
 			for ( int i=0; i<verticalMagnification.Length; i++ ) {
 				totalVMgn += verticalMagnification[i];
@@ -1232,8 +1275,8 @@ namespace PhotoPanorama
 		private void viewOriginalAspectButton_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			double quality = 1.0;
-			double bodyPanelOffsetX = bodyPanel.AutoScrollPosition.X;
-			double bodyPanelOffsetY = bodyPanel.AutoScrollPosition.Y;
+			double bodyPanelOffsetX = pictureBox.Left - PICTURE_BOX_OFFSET_X;
+			double bodyPanelOffsetY = pictureBox.Top - PICTURE_BOX_OFFSET_Y;
 
 			if ( qualityVeryLawRadio.Checked ) {
 				quality = 8.0;
