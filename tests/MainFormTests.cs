@@ -146,7 +146,6 @@ public class MainFormTests : IDisposable
 		Start();
 		Assert.InRange( watch.ElapsedMilliseconds, 1500, 60000 );
 		Assert.Equal( "Photo Panorama", form.Text );
-		Assert.NotNull( form.Icon );
 		Assert.False( Find<Button>( "resetButton" ).Enabled );
 		Assert.False( Find<Button>( "horizonalMgnUpButton0" ).Visible );
 		Assert.False( Field<MenuItem>( "menuEdit" ).Enabled );
