@@ -677,8 +677,12 @@ namespace PhotoPanorama
 			// changes. Example: Size 200 at Very low gives 200×8/100 = 16, so an 80 px wide
 			// preview is drawn 1280 px wide before stretching.
 			double magnification = (double)fShowSize*quality/100;
+			Image previousImage = pictureBox.Image;
 			pictureBox.Image = CreateStretchBitmap( originalBitmap, horizonalMagnification, verticalMagnification,
 				CompositingQuality.HighSpeed, gridCheck.Checked, magnification );
+			if ( previousImage != null ) {
+				previousImage.Dispose();
+			}
 			this.SetMgnButtonLayout();
 		}
 
@@ -739,7 +743,9 @@ namespace PhotoPanorama
 				for ( int i = 0; i < horizonalRockButton.Length; i++ ) {
 					horizonalRockButton[i].Checked = false;
 				}
+				Bitmap previousBitmap = fullSizeOriginalBitmap;
 				fullSizeOriginalBitmap = new Bitmap( openFileDialog.FileName );
+				previousBitmap.Dispose();
 				SetOffscreenBitmap();
 				fShowSize = (int)sizeUpDown.Value;
 				UnlockControls();
@@ -756,10 +762,10 @@ namespace PhotoPanorama
 				}
 
 				SaveOptionDialog saveOptionDialog = new SaveOptionDialog();
-				// The suggested width is the full-size width times the mean horizontal
+				// The suggested width is the trimmed full-size width times the mean horizontal
 				// magnification. It is clamped because assigning a value outside Minimum or
 				// Maximum to a NumericUpDown throws.
-				decimal judgeSetValue = (decimal)((double)fullSizeOriginalBitmap.Width*horizonalScale/horizonalMagnification.Length);
+				decimal judgeSetValue = (decimal)((double)fullSizeOriginalBitmap.Width*( trimRight - trimLeft )*horizonalScale/horizonalMagnification.Length);
 
 				if ( judgeSetValue > saveOptionDialog.horizonalSizeUpDown.Maximum) {
 					judgeSetValue = saveOptionDialog.horizonalSizeUpDown.Maximum;
@@ -770,6 +776,7 @@ namespace PhotoPanorama
 				saveOptionDialog.horizonalSizeUpDown.Value = judgeSetValue;
 
 				if ( DialogResult.OK != saveOptionDialog.ShowDialog( this ) ) {
+					saveOptionDialog.Dispose();
 					return;
 				}
 
@@ -791,10 +798,14 @@ namespace PhotoPanorama
 					scaleGraphics.DrawImage( bitmap,
 						0, 0,
 						scaleBitmap.Width, scaleBitmap.Height );
+					scaleGraphics.Dispose();
+					bitmap.Dispose();
                     bitmap = scaleBitmap;
 				}
 
 				bitmap.Save( saveFileDialog.FileName, System.Drawing.Imaging.ImageFormat.Jpeg );
+				bitmap.Dispose();
+				saveOptionDialog.Dispose();
 			}
 		}
 
@@ -1004,6 +1015,9 @@ namespace PhotoPanorama
 			}
 
 			progressDialog.Dispose();
+			synthesisGraphics.Dispose();
+			pen.Dispose();
+			blackPen.Dispose();
 			return synthesisBitmap;
 		}
 
@@ -1026,10 +1040,12 @@ namespace PhotoPanorama
 
 			// The height follows the source aspect ratio. Example: a 4000×3000 photo at width 320
 			// gives 320×240.
+			originalBitmap.Dispose();
 			originalBitmap = new Bitmap( (int)size, (int)(fullSizeOriginalBitmap.Height*size/fullSizeOriginalBitmap.Width) );
 			Graphics g = Graphics.FromImage( originalBitmap );
 			g.DrawImage( fullSizeOriginalBitmap, new Rectangle( 0, 0, originalBitmap.Width, originalBitmap.Height ), 
 				new Rectangle( 0, 0, fullSizeOriginalBitmap.Width, fullSizeOriginalBitmap.Height ), GraphicsUnit.Pixel );
+			g.Dispose();
 
 			// This redraws the preview immediately, so changing the quality radio button alone
 			// refreshes the view.
@@ -1219,7 +1235,9 @@ namespace PhotoPanorama
 				for ( int i = 0; i < horizonalRockButton.Length; i++ ) {
 					horizonalRockButton[i].Checked = false;
 				}
+				Bitmap previousBitmap = fullSizeOriginalBitmap;
 				fullSizeOriginalBitmap = new Bitmap( sFile[0] );
+				previousBitmap.Dispose();
 				SetOffscreenBitmap();
 				fShowSize = (int)sizeUpDown.Value;
 				DrawControl();
@@ -1270,6 +1288,7 @@ namespace PhotoPanorama
 		{
 			VersionDialog versionDialog = new VersionDialog();
 			versionDialog.ShowDialog( this );
+			versionDialog.Dispose();
 		}
 
 		private void viewOriginalAspectButton_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
@@ -1294,11 +1313,17 @@ namespace PhotoPanorama
 				(int)(PICTURE_BOX_OFFSET_X + bodyPanelOffsetX),
 				(int)(PICTURE_BOX_OFFSET_Y + bodyPanelOffsetY) );
 			originalAspectPictureBox.SizeMode = PictureBoxSizeMode.StretchImage;
-			originalAspectPictureBox.Image = originalBitmap;
-			// This uses the same scale as DrawControl, so the unstretched view lines up with the
-			// stretched preview.
-			originalAspectPictureBox.Width= (int)(originalBitmap.Width*fShowSize*quality/100);
-			originalAspectPictureBox.Height = (int)(originalBitmap.Height*fShowSize*quality/100);
+			// This uses the same trim and scale as DrawControl, so the unstretched view lines up
+			// with the stretched preview.
+			originalAspectPictureBox.Width= (int)(originalBitmap.Width*(trimRight-trimLeft)*fShowSize*quality/100);
+			originalAspectPictureBox.Height = (int)(originalBitmap.Height*(trimBottom-trimTop)*fShowSize*quality/100);
+			Bitmap trimmedBitmap = new Bitmap( originalAspectPictureBox.Width, originalAspectPictureBox.Height );
+			Graphics g = Graphics.FromImage( trimmedBitmap );
+			g.DrawImage( originalBitmap, new RectangleF( 0, 0, trimmedBitmap.Width, trimmedBitmap.Height ),
+				new RectangleF( (float)(trimLeft*originalBitmap.Width), (float)(trimTop*originalBitmap.Height),
+				(float)((trimRight-trimLeft)*originalBitmap.Width), (float)((trimBottom-trimTop)*originalBitmap.Height) ), GraphicsUnit.Pixel );
+			g.Dispose();
+			originalAspectPictureBox.Image = trimmedBitmap;
 			originalAspectPictureBox.Visible = true;
 			originalAspectPictureBox.BringToFront();
 			pictureBox.Visible = false;
@@ -1313,6 +1338,7 @@ namespace PhotoPanorama
 		{
 			if ( originalAspectPictureBox != null ) {
 				// Disposing the temporary picture box also removes it from the panel's controls.
+				originalAspectPictureBox.Image.Dispose();
 				originalAspectPictureBox.Dispose();
 			}
 			pictureBox.Visible = true;
@@ -1339,6 +1365,7 @@ namespace PhotoPanorama
 				// at startup.
 				config = optionDialog.Config;
 			}
+			optionDialog.Dispose();
 		}
 	}
 }
