@@ -213,7 +213,7 @@ namespace PhotoPanorama
 			}
 
 			// ビットマップの左上に移動する
-			pictureBox.Location = new Point(32, 32);
+			pictureBox.Location = new Point( PICTURE_BOX_OFFSET_X, PICTURE_BOX_OFFSET_Y );
 
 			// とりあえずコントロールにロックをかける
 			LockControls();
@@ -880,7 +880,7 @@ namespace PhotoPanorama
 			sumOfHeight = 0;
 			for ( int i=0; i<verticalMgnUpButton.Length; i++ ) {
 				verticalMgnUpButton[i].Location = new Point( verticalMgnUpButton[i].Location.X,
-					(int)(sumOfHeight +32 + bodyPanelOffsetY ));
+					(int)(sumOfHeight + PICTURE_BOX_OFFSET_Y + bodyPanelOffsetY ));
 				// Each button spans its row's share of the displayed height, so the buttons line
 				// up with the grid cells drawn in the image.
 				verticalMgnUpButton[i].Height = (int)(verticalMagnification[i]*pictureBox.Height/totalVMgn);
@@ -890,7 +890,7 @@ namespace PhotoPanorama
 			sumOfHeight = 0;
 			for ( int i=0; i<verticalMgnDownButton.Length; i++ ) {
 				verticalMgnDownButton[i].Location = new Point( verticalMgnDownButton[i].Location.X,
-					(int)(sumOfHeight +32 + bodyPanelOffsetY ));
+					(int)(sumOfHeight + PICTURE_BOX_OFFSET_Y + bodyPanelOffsetY ));
 				this.toolTip.SetToolTip( verticalMgnDownButton[i], ((int)(verticalMagnification[i]*100)).ToString() + "%" );
 				verticalMgnDownButton[i].Height = (int)(verticalMagnification[i]*pictureBox.Height/totalVMgn);
 				sumOfHeight += verticalMagnification[i]*pictureBox.Height/totalVMgn;
@@ -898,7 +898,7 @@ namespace PhotoPanorama
 
 			sumOfWidth = 0;
 			for ( int i=0; i<horizonalMgnUpButton.Length; i++ ) {
-				horizonalMgnUpButton[i].Location = new Point( (int)(sumOfWidth + 32 + bodyPanelOffsetX),
+				horizonalMgnUpButton[i].Location = new Point( (int)(sumOfWidth + PICTURE_BOX_OFFSET_X + bodyPanelOffsetX),
 					horizonalMgnUpButton[i].Location.Y );
 				this.toolTip.SetToolTip( horizonalMgnUpButton[i], ((int)(horizonalMagnification[i]*100)).ToString() + "%" );
 				horizonalMgnUpButton[i].Width = (int)(horizonalMagnification[i]*pictureBox.Width/totalHMgn);
@@ -906,7 +906,7 @@ namespace PhotoPanorama
 			}
 			sumOfWidth = 0;
 			for ( int i=0; i<horizonalMgnDownButton.Length; i++ ) {
-				horizonalMgnDownButton[i].Location = new Point( (int)(sumOfWidth + 32 + bodyPanelOffsetX),
+				horizonalMgnDownButton[i].Location = new Point( (int)(sumOfWidth + PICTURE_BOX_OFFSET_X + bodyPanelOffsetX),
 					horizonalMgnDownButton[i].Location.Y );
 				this.toolTip.SetToolTip( horizonalMgnDownButton[i], ((int)(horizonalMagnification[i]*100)).ToString() + "%" );
 				horizonalMgnDownButton[i].Width = (int)(horizonalMagnification[i]*pictureBox.Width/totalHMgn);
@@ -917,15 +917,15 @@ namespace PhotoPanorama
 			for ( int i=0; i<verticalRockButton.Length; i++ ) {
 				// Lock buttons sit just past the right and bottom edges of the picture box, one
 				// for each row and column.
-				verticalRockButton[i].Location = new Point( (int)(32 + pictureBox.Width + bodyPanelOffsetX),
-					(int)(sumOfHeight + 32 + bodyPanelOffsetY ));
+				verticalRockButton[i].Location = new Point( (int)(PICTURE_BOX_OFFSET_X + pictureBox.Width + bodyPanelOffsetX),
+					(int)(sumOfHeight + PICTURE_BOX_OFFSET_Y + bodyPanelOffsetY ));
 				verticalRockButton[i].Height = (int)(verticalMagnification[i]*pictureBox.Height/totalVMgn);
 				sumOfHeight += verticalMagnification[i]*pictureBox.Height/totalVMgn;
 			}
 			sumOfWidth = 0;
 			for ( int i=0; i<horizonalMgnUpButton.Length; i++ ) {
-				horizonalRockButton[i].Location = new Point( (int)(sumOfWidth + 32 + bodyPanelOffsetX),
-					(int)(32 + pictureBox.Height + bodyPanelOffsetY) );
+				horizonalRockButton[i].Location = new Point( (int)(sumOfWidth + PICTURE_BOX_OFFSET_X + bodyPanelOffsetX),
+					(int)(PICTURE_BOX_OFFSET_Y + pictureBox.Height + bodyPanelOffsetY) );
 				horizonalRockButton[i].Width = (int)(horizonalMagnification[i]*pictureBox.Width/totalHMgn);
 				sumOfWidth += horizonalMagnification[i]*pictureBox.Width/totalHMgn;
 			}
