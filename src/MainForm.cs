@@ -223,7 +223,7 @@ namespace PhotoPanorama
 			// Setting these fires the CheckedChanged and ValueChanged handlers, which redraw using
 			// the placeholder bitmap.
 			gridCheck.Checked = config.ShowGrid;
-			sizeUpDown.Value = (decimal)config.Size;
+			sizeUpDown.Value = config.Size;
 			versionDialog.Dispose();
 		}
 
@@ -676,7 +676,7 @@ namespace PhotoPanorama
 			// 320×2, 640×1), so every quality gives the same on-screen size and only the detail
 			// changes. Example: Size 200 at Very low gives 200×8/100 = 16, so an 80 px wide
 			// preview is drawn 1280 px wide before stretching.
-			double magnification = (double)fShowSize*quality/100;
+			double magnification = fShowSize*quality/100;
 			Image previousImage = pictureBox.Image;
 			pictureBox.Image = CreateStretchBitmap( originalBitmap, horizonalMagnification, verticalMagnification,
 				CompositingQuality.HighSpeed, gridCheck.Checked, magnification );
@@ -765,7 +765,7 @@ namespace PhotoPanorama
 				// The suggested width is the trimmed full-size width times the mean horizontal
 				// magnification. It is clamped because assigning a value outside Minimum or
 				// Maximum to a NumericUpDown throws.
-				decimal judgeSetValue = (decimal)((double)fullSizeOriginalBitmap.Width*( trimRight - trimLeft )*horizonalScale/horizonalMagnification.Length);
+				decimal judgeSetValue = (decimal)(fullSizeOriginalBitmap.Width*( trimRight - trimLeft )*horizonalScale/horizonalMagnification.Length);
 
 				if ( judgeSetValue > saveOptionDialog.horizonalSizeUpDown.Maximum) {
 					judgeSetValue = saveOptionDialog.horizonalSizeUpDown.Maximum;
