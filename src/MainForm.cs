@@ -940,7 +940,6 @@ namespace PhotoPanorama
 			srcWidth = ( trimRight - trimLeft )*source.Width;
 			srcHeight = ( trimBottom - trimTop )*source.Height;
 			Pen pen = new Pen( Color.Black, 1.0f );
-			Pen blackPen = new Pen( Color.Red, 1.0f );
 			double totalVMgn = 0;
 			double totalHMgn = 0;
 			double thisWidth=0;
@@ -1017,7 +1016,6 @@ namespace PhotoPanorama
 			progressDialog.Dispose();
 			synthesisGraphics.Dispose();
 			pen.Dispose();
-			blackPen.Dispose();
 			return synthesisBitmap;
 		}
 
