@@ -765,15 +765,15 @@ namespace PhotoPanorama
 				// The suggested width is the trimmed full-size width times the mean horizontal
 				// magnification. It is clamped because assigning a value outside Minimum or
 				// Maximum to a NumericUpDown throws.
-				decimal judgeSetValue = (decimal)(fullSizeOriginalBitmap.Width*( trimRight - trimLeft )*horizonalScale/horizonalMagnification.Length);
+				decimal suggestedWidth = (decimal)(fullSizeOriginalBitmap.Width*( trimRight - trimLeft )*horizonalScale/horizonalMagnification.Length);
 
-				if ( judgeSetValue > saveOptionDialog.horizonalSizeUpDown.Maximum) {
-					judgeSetValue = saveOptionDialog.horizonalSizeUpDown.Maximum;
-				} else if ( judgeSetValue < saveOptionDialog.horizonalSizeUpDown.Minimum) {
-					judgeSetValue = saveOptionDialog.horizonalSizeUpDown.Minimum;
+				if ( suggestedWidth > saveOptionDialog.horizonalSizeUpDown.Maximum) {
+					suggestedWidth = saveOptionDialog.horizonalSizeUpDown.Maximum;
+				} else if ( suggestedWidth < saveOptionDialog.horizonalSizeUpDown.Minimum) {
+					suggestedWidth = saveOptionDialog.horizonalSizeUpDown.Minimum;
 				}
 
-				saveOptionDialog.horizonalSizeUpDown.Value = judgeSetValue;
+				saveOptionDialog.horizonalSizeUpDown.Value = suggestedWidth;
 
 				if ( DialogResult.OK != saveOptionDialog.ShowDialog( this ) ) {
 					saveOptionDialog.Dispose();
